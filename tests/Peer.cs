@@ -1,0 +1,62 @@
+using System;
+using System.Buffers.Binary;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Device;
+
+namespace Tests
+{
+    /// <summary>
+    /// A TCP peer on 127.0.0.1 for one connection: reads one packet, writes its reply and closes.
+    /// </summary>
+    internal sealed class Peer
+    {
+        private readonly TcpListener listener;
+        private readonly Task<byte[]> received;
+
+        /// <param name="portNo">port to listen on, 0 for any free port</param>
+        /// <param name="reply">bytes written after the packet is read; empty to close without answering</param>
+        public Peer(int portNo, byte[] reply)
+        {
+            listener = new TcpListener(IPAddress.Loopback, portNo);
+            listener.Start();
+            received = Task.Run(() =>
+            {
+                try
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    {
+                        byte[] packet = DeviceStub.ReadPacket(client.GetStream());
+                        client.GetStream().Write(reply);
+                        return packet;
+                    }
+                }
+                finally
+                {
+                    listener.Stop();
+                }
+            });
+        }
+
+        public int PortNo => ((IPEndPoint)listener.LocalEndpoint).Port;
+
+        /// <summary>
+        /// The packet that was read.
+        /// </summary>
+        public byte[] Received => received.WaitAsync(TimeSpan.FromSeconds(30)).Result;
+
+        /// <summary>
+        /// A packet as the device writes it: size, command, id, time, arg1..arg4, then the payload.
+        /// </summary>
+        public static byte[] Packet(uint command, uint arg1, byte[] payload)
+        {
+            byte[] header = new byte[32];
+            BinaryPrimitives.WriteUInt32BigEndian(header.AsSpan(0), (uint)(header.Length + payload.Length));
+            BinaryPrimitives.WriteUInt32BigEndian(header.AsSpan(4), command);
+            BinaryPrimitives.WriteUInt32BigEndian(header.AsSpan(16), arg1);
+            return header.Concat(payload).ToArray();
+        }
+    }
+}
