@@ -71,7 +71,7 @@ namespace Tests
         [Fact]
         public void AnswerWithAnotherCommandIsUnknownProblem()
         {
-            var peer = new Peer(20001, Peer.Packet(0x9C57, 0, new byte[0]));
+            var peer = new Peer(20001, DeviceStub.Packet(0x9C57, 0, new byte[0]));
             var communicator = new Communicator();
             var events = Listen(communicator);
             communicator.startToGetFuncModeInfo("127.0.0.1");
@@ -109,7 +109,7 @@ namespace Tests
         [Fact]
         public void ReplyPayloadComesBackInData()
         {
-            var peer = new Peer(0, Peer.Packet(0x9CBB, 1, new byte[] { 7, 8, 9 }));
+            var peer = new Peer(0, DeviceStub.Packet(0x9CBB, 1, new byte[] { 7, 8, 9 }));
             var sendData = new CommunicationData() { Command = 0x9C57 };
 
             CommunicationData recvData;

@@ -1,6 +1,4 @@
 using System;
-using System.Buffers.Binary;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -46,17 +44,5 @@ namespace Tests
         /// The packet that was read.
         /// </summary>
         public byte[] Received => received.WaitAsync(TimeSpan.FromSeconds(30)).Result;
-
-        /// <summary>
-        /// A packet as the device writes it: size, command, id, time, arg1..arg4, then the payload.
-        /// </summary>
-        public static byte[] Packet(uint command, uint arg1, byte[] payload)
-        {
-            byte[] header = new byte[32];
-            BinaryPrimitives.WriteUInt32BigEndian(header.AsSpan(0), (uint)(header.Length + payload.Length));
-            BinaryPrimitives.WriteUInt32BigEndian(header.AsSpan(4), command);
-            BinaryPrimitives.WriteUInt32BigEndian(header.AsSpan(16), arg1);
-            return header.Concat(payload).ToArray();
-        }
     }
 }

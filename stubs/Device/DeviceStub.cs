@@ -106,6 +106,18 @@ namespace Device
         }
 
         /// <summary>
+        /// A packet as the device writes it: size, command, id, time, arg1..arg4, then the payload.
+        /// </summary>
+        public static byte[] Packet(uint command, uint arg1, byte[] payload)
+        {
+            byte[] header = new byte[PC_HEADER_SIZE];
+            BinaryPrimitives.WriteUInt32BigEndian(header.AsSpan(0), (uint)(PC_HEADER_SIZE + payload.Length));
+            BinaryPrimitives.WriteUInt32BigEndian(header.AsSpan(4), command);
+            BinaryPrimitives.WriteUInt32BigEndian(header.AsSpan(16), arg1);
+            return header.Concat(payload).ToArray();
+        }
+
+        /// <summary>
         /// Prints the request and answers it when it is GET_FUNC_INFO.
         /// </summary>
         private void Answer(NetworkStream stream)
@@ -117,11 +129,7 @@ namespace Device
 
             if (command == BIPS_TRIAL_REQ_NSC_GET_FUNC_INFO)
             {
-                byte[] answer = new byte[PC_HEADER_SIZE];
-                BinaryPrimitives.WriteUInt32BigEndian(answer.AsSpan(0), PC_HEADER_SIZE);
-                BinaryPrimitives.WriteUInt32BigEndian(answer.AsSpan(4), BIPS_TRIAL_ANS_NSC_GET_FUNC_INFO);
-                BinaryPrimitives.WriteUInt32BigEndian(answer.AsSpan(16), funcMode);
-                stream.Write(answer, 0, answer.Length);
+                stream.Write(Packet(BIPS_TRIAL_ANS_NSC_GET_FUNC_INFO, funcMode, new byte[0]));
             }
         }
 
