@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Connector;
 using Connector.Private;
@@ -79,6 +80,40 @@ namespace Tests
             Assert.Equal(CommunicationResult.EncountedUnknownProblem, Next(events).CommResult);
             Assert.Equal(0x9C57u, DeviceStub.GetField(peer.Received, 1));
         }
+
+        /// <summary>
+        /// Runs what is posted to it on the thread pool and keeps what that throws.
+        /// </summary>
+        private sealed class CallerContext : SynchronizationContext
+        {
+            public readonly BlockingCollection<Exception> Errors = new BlockingCollection<Exception>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                ThreadPool.QueueUserWorkItem(_ => { try { d(state); } catch (Exception ex) { Errors.Add(ex); } });
+            }
+        }
+
+        [Fact]
+        public void HandlerThatThrowsFailsOnTheCallersContext()
+        {
+            var communicator = new Communicator();
+            communicator.OnFinishGettingFuncModeInfo += (sender, e) => throw new InvalidOperationException(e.CommResult.ToString());
+            var caller = new CallerContext();
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(caller);
+            try
+            {
+                communicator.startToGetFuncModeInfo("127.0.0.1");
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+
+            Assert.True(caller.Errors.TryTake(out Exception error, TIMEOUT_MS));
+            Assert.Equal("CannotOpenConnection", error.Message);
+        }
     }
 
     public class SocketHandlerTests
@@ -98,11 +133,24 @@ namespace Tests
                 Data = new byte[] { 0xAA, 0xBB, 0xCC }
             };
 
-            Assert.Equal(CommunicationResult.Success, new SocketHandler().Communicate(To(peer), sendData));
+            // The time field is seconds since 1970 in UTC, also where the local time zone is not UTC.
+            string timeZone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Assert.Equal(CommunicationResult.Success, new SocketHandler().Communicate(To(peer), sendData));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", timeZone);
+                TimeZoneInfo.ClearCachedData();
+            }
 
             byte[] wire = peer.Received;
             Assert.Equal(new byte[] { 0, 0, 0, 35, 1, 2, 3, 4, 0, 0, 0, 5 }, wire.Take(12));
-            // The time field (bytes 12..15) is the clock's.
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            Assert.InRange((long)DeviceStub.GetField(wire, 3), now - 60, now);
             Assert.Equal(new byte[] { 0, 0, 0, 6, 0, 0, 0, 7, 0, 0, 0, 8, 10, 11, 12, 13, 0xAA, 0xBB, 0xCC }, wire.Skip(16));
         }
 

@@ -45,5 +45,18 @@ namespace Tests
             TermsOfUseManager.setAccept();
             Assert.True(TermsOfUseManager.isAccept());
         }
+
+        [Fact]
+        public void StartingAToolTwiceLeavesTheWorkingDirectoryAsItWas()
+        {
+            string tool = Path.Combine(folder, @".\LocalCommissioning", @".\flashplayer_18_sa.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(tool));
+            File.CreateSymbolicLink(tool, "/bin/true");
+
+            ExternalAppHandler.startLocalCommissioningTool();
+            ExternalAppHandler.startLocalCommissioningTool();
+
+            Assert.Equal(folder, Environment.CurrentDirectory);
+        }
     }
 }

@@ -28,6 +28,8 @@ namespace LocalCommissioningTool
         /// </summary>
         public static void startLocalCommissioningTool()
         {
+            // Keeps the directory path of this program, to reset it after the start
+            originalWorkingDir = System.Environment.CurrentDirectory;
             // Sets the directory path of this program
             System.Environment.CurrentDirectory = LOCAL_COMMISSIONING_TOOL_WORKING_DIR;
 
@@ -37,11 +39,10 @@ namespace LocalCommissioningTool
                 // Starts LocalCommissioningTool
                 Process.Start(LOCAL_COMMISSIONING_TOOL_PATH, LOCAL_COMMISSIONING_TOOL_ARGS);
             }
-            catch
+            finally
             {
-                // Failure, resets the directory path
+                // Started or not, resets the directory path
                 System.Environment.CurrentDirectory = originalWorkingDir;
-                throw;
             }
         }
 
@@ -51,6 +52,8 @@ namespace LocalCommissioningTool
         /// <param name="arguments">the arguments of the executable command</param>
         public static void startAirnetCommissioningTool(string arguments)
         {
+            // Keeps the directory path of this program, to reset it after the start
+            originalWorkingDir = System.Environment.CurrentDirectory;
             // Sets the directory path of this program
             System.Environment.CurrentDirectory = AIRNET_COMMISSIONING_TOOL_WORKING_DIR;
 
@@ -60,19 +63,17 @@ namespace LocalCommissioningTool
 
                 Process.Start(AIRNET_COMMISSIONING_TOOL_PATH, arguments);
             }
-            catch
+            finally
             {
-                // Failure, resets the directory path
+                // Started or not, resets the directory path
                 System.Environment.CurrentDirectory = originalWorkingDir;
-                throw;
             }
         }
         #endregion
 
         #region Fields
         /// <summary>
-        /// Captured when the class is first initialized, so it records the directory in effect
-        /// before the first start call.
+        /// Set by each start method to the directory in effect before it changes it.
         /// </summary>
         private static string originalWorkingDir = System.Environment.CurrentDirectory;
         #endregion

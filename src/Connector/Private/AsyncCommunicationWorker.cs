@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Runtime.ExceptionServices;
 
 namespace Connector.Private
 {
@@ -25,6 +26,7 @@ namespace Connector.Private
         {
             // delegate RunAsync to backgroungWorker.DoWork
             backgroundWorker.DoWork += new DoWorkEventHandler(this.RunAsync);
+            backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.RunCompleted);
         }
         #endregion
 
@@ -80,6 +82,21 @@ namespace Connector.Private
             }
 
             asyncFunc(commHandler, commProp, funcArgs);
+        }
+
+        /// <summary>
+        /// Rethrows what the asynchronous function threw, which backgroundWorker would otherwise
+        /// keep; backgroundWorker raises this on the synchronization context of the thread that
+        /// requested the communication, such as the UI thread.
+        /// </summary>
+        /// <param name="sender">parameter</param>
+        /// <param name="e">parameter</param>
+        private void RunCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            {
+                ExceptionDispatchInfo.Capture(e.Error).Throw();
+            }
         }
         #endregion
 

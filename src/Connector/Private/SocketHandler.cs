@@ -101,7 +101,6 @@ namespace Connector.Private
                 // Shutdown throws on a socket that never connected; the catch turns that into
                 // CannnotCloseConnection only when the prior result was Success.
                 socket.Shutdown(SocketShutdown.Both);
-                socket.Close();
             }
             catch
             {
@@ -110,6 +109,11 @@ namespace Connector.Private
                 {
                     result = CommunicationResult.CannnotCloseConnection;
                 }
+            }
+            finally
+            {
+                // The socket is released even when Shutdown throws.
+                socket.Close();
             }
 
             return result;
@@ -172,7 +176,7 @@ namespace Connector.Private
         private CommunicationResult Send(CommunicationData sendData, Socket socket)
         {
             CommunicationResult result = CommunicationResult.Success;
-            // Seconds since 1970 from local time, truncated to 32 bits for the header time field.
+            // Seconds since 1970 in UTC, truncated to 32 bits for the header time field.
             uint time = (uint)TimeUtil.GetCurrentTime();
             // The size field counts the 32-byte header plus the payload, e.g. 32 + 10 = 42 for a
             // 10-byte payload.

@@ -13,8 +13,8 @@ namespace Connector.Private
         /// <returns>The current time.</returns>
         public static long GetCurrentTime()
         {
-            // Local time is used, not UTC, so the value is shifted by the machine's UTC offset.
-            return (long)(DateTime.Now - new DateTime(1970, 1, 1)).TotalSeconds;
+            // Seconds since 1970 in UTC, whatever the machine's time zone.
+            return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
         }
     }
 }
