@@ -24,7 +24,7 @@ namespace LocalCommissioningTool
 
 
         #region Constructer and Destructers
-        public TermsOfUseWindow(bool fisrtBoot)
+        public TermsOfUseWindow(bool firstBoot)
         {
             InitializeComponent();
 
@@ -33,7 +33,7 @@ namespace LocalCommissioningTool
             String html;
             // First boot: Accept stays disabled until the text is scrolled to the end, and Close
             // is hidden so the user must accept or decline.
-            if (fisrtBoot)
+            if (firstBoot)
             {
                 this.closeBtn.Visibility = System.Windows.Visibility.Hidden;
                 html = string.Format(WEB_HTML_BASE, SCROLL_CHECK_JS, textObj.ToString());
