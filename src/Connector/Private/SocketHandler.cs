@@ -180,7 +180,7 @@ namespace Connector.Private
             uint time = (uint)TimeUtil.GetCurrentTime();
             // The size field counts the 32-byte header plus the payload, e.g. 32 + 10 = 42 for a
             // 10-byte payload.
-            uint size = (uint)PcHeader.PC_HEADER_SIZE;
+            uint size = PcHeader.PC_HEADER_SIZE;
             if (sendData.Data != null)
             {
                 size += (uint)sendData.Data.Length;
