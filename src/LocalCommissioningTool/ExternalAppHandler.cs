@@ -74,7 +74,7 @@ namespace LocalCommissioningTool
         /// <summary>
         /// Set by each start method to the directory in effect before it changes it.
         /// </summary>
-        private static string originalWorkingDir = System.Environment.CurrentDirectory;
+        private static string originalWorkingDir;
         #endregion
 
     }
